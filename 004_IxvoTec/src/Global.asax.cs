@@ -1,0 +1,32 @@
+using System;
+using System.Web;
+using System.Web.SessionState;
+using Microsoft.IdentityModel.Configuration;
+using Microsoft.IdentityModel.Tokens;
+using System.Security.Cryptography.X509Certificates;
+
+namespace IxvoTec
+{
+    public class Global : System.Web.HttpApplication
+    {
+        void Application_Start(object sender, EventArgs e)
+        {             
+        }
+
+        void Application_End(object sender, EventArgs e)
+        {
+        }
+
+        void Application_Error(object sender, EventArgs e)
+        {
+        }
+
+        void Session_Start(object sender, EventArgs e)
+        {            
+        }
+
+        void Session_End(object sender, EventArgs e)
+        {
+        }
+    }
+}
