@@ -189,6 +189,7 @@ namespace Obnelio.Demo
             var result =
                 CreateUser(this.Name, username, password, email, passwordQuestion, passwordAnswer, isApproved, providerUserKey,
                     out status);
+            if (result != null) Users.Add(result);
             Save(username);  // here you can save the date to a repository;
             return result;
         }
