@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Web;
-using Microsoft.IdentityModel;
 using Microsoft.IdentityModel.Configuration;
 using Microsoft.IdentityModel.Claims;
 using Microsoft.IdentityModel.Protocols.WSTrust;

@@ -1,6 +1,5 @@
 using System.Web;
 using System.Web.Configuration;
-using Microsoft.IdentityModel;
 using Microsoft.IdentityModel.Configuration;
 using Microsoft.IdentityModel.Tokens;
 using Microsoft.IdentityModel.Claims;
@@ -16,6 +15,12 @@ namespace AldaDor
 	{
         const string Key = "CommunitySecurityTokenServiceConfigurationKey";
         private static readonly object syncRoot = new object();
+
+        public ActiveSecurityTokenServiceConfiguration()
+            : base(ActiveSecurityTokenServiceSettings.Instance.IssuerName, ActiveSecurityTokenServiceSettings.Instance.SigningCredentials)
+        {
+            SecurityTokenService = typeof(ActiveSecurityTokenService);
+        }
         public static new ActiveSecurityTokenServiceConfiguration Current
         {
             get

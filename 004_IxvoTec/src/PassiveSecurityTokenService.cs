@@ -10,7 +10,6 @@ using System.Diagnostics;
 using System.Web.Hosting;
 using Microsoft.IdentityModel.Claims;
 using Microsoft.IdentityModel.Protocols.WSFederation;
-using Microsoft.IdentityModel.Protocols.WSTrust.Bindings;
 using System.Configuration;
 using System.Security.Cryptography.X509Certificates;
 using Obnelio.IdentityModel;

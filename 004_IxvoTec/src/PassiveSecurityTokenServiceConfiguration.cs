@@ -6,7 +6,6 @@ using System.Web.Hosting;
 using Microsoft.IdentityModel.Claims;
 using Microsoft.IdentityModel.Protocols.WSFederation;
 using Microsoft.IdentityModel.Protocols.WSTrust;
-using Microsoft.IdentityModel.Protocols.WSTrust.Bindings;
 using Microsoft.IdentityModel.SecurityTokenService;
 using Microsoft.IdentityModel.Web;
 
@@ -18,6 +17,11 @@ namespace IxvoTec
         private const string Key = "PassiveSecurityTokenServiceConfigurationKey";
         private static readonly object syncRoot = new object();
 
+        public PassiveSecurityTokenServiceConfiguration()
+            : base(PassiveSecurityTokenServiceSettings.Instance.IssuerName, PassiveSecurityTokenServiceSettings.Instance.SigningCredentials)
+        {
+            SecurityTokenService = typeof(PassiveSecurityTokenService);
+        }
 
         public static PassiveSecurityTokenServiceConfiguration Current
         {
