@@ -3,7 +3,6 @@
 // the members this project calls or its configs name.
 using System;
 using System.Collections.Specialized;
-using System.Linq;
 using System.Security.Principal;
 using System.ServiceModel;
 using System.Text;
