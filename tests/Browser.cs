@@ -43,10 +43,26 @@ namespace Security.Tests
             return Submit(true, fields);
         }
 
-        public Browser LogIn(string user, string password)
+        public Browser LogIn(string user, string password, bool follow = true)
         {
             const string login = "ctl00$MainContent$LoginUser$";
-            return Submit(login + "UserName", user, login + "Password", password, login + "LoginButton", "Log In");
+            return Submit(follow, login + "UserName", user, login + "Password", password, login + "LoginButton", "Log In");
+        }
+
+        /// <summary>Creates the user with the page's CreateUserWizard; the password is "secret".</summary>
+        public Browser Register(string user, bool follow = true)
+        {
+            const string register = "ctl00$MainContent$RegisterUser$ctl02$";
+            return Submit(follow, register + "UserName", user, register + "Password", "secret", register + "ConfirmPassword", "secret",
+                register + "Email", user + "@mail.example", register + "Question", "q", register + "Answer", "a",
+                "ctl00$MainContent$RegisterUser$CustomNavigationTemplateContainerID0$StepNextButtonButton", "Create User");
+        }
+
+        public Browser ChangePassword(string current, string changed)
+        {
+            const string change = "ctl00$MainContent$ChangeUserPassword$ChangePasswordContainerID$";
+            return Submit(change + "CurrentPassword", current, change + "NewPassword", changed, change + "ConfirmNewPassword", changed,
+                change + "ChangePasswordPushButton", "Change Password");
         }
 
         Browser Load(HttpResponseMessage response)

@@ -8,7 +8,6 @@ namespace Security.Tests
     {
         const string Federation = "http://localhost:8081/Federation.ashx?wa=";
         const string SignIn = Federation + "wsignin1.0&wtrealm=http%3a%2f%2flocalhost%3a8082%2f&wctx=%2fAbout.aspx";
-        const string Register = "ctl00$MainContent$RegisterUser$ctl02$";
 
         [Fact]
         public void SignInPostsATokenWithTheAccountsClaimsToTheRelyingParty()
@@ -58,10 +57,7 @@ namespace Security.Tests
         public void ANewlyRegisteredUserCanLogIn()
         {
             var name = "user" + Guid.NewGuid().ToString("N");
-            var browser = new Browser().Get("http://localhost:8081/Account/Register.aspx").Submit(
-                Register + "UserName", name, Register + "Password", "secret", Register + "ConfirmPassword", "secret",
-                Register + "Email", name + "@mail.example", Register + "Question", "q", Register + "Answer", "a",
-                "ctl00$MainContent$RegisterUser$CustomNavigationTemplateContainerID0$StepNextButtonButton", "Create User");
+            var browser = new Browser().Get("http://localhost:8081/Account/Register.aspx").Register(name);
             Assert.Equal("http://localhost:8081/", browser.Url.AbsoluteUri);
             browser = new Browser().Get("http://localhost:8081/Account/Login.aspx").LogIn(name, "secret");
             Assert.Equal("http://localhost:8081/default.aspx", browser.Url.AbsoluteUri);
@@ -71,10 +67,7 @@ namespace Security.Tests
         [Fact]
         public void AfterAChangeOnlyTheNewPasswordLogsIn()
         {
-            const string change = "ctl00$MainContent$ChangeUserPassword$ChangePasswordContainerID$";
-            var browser = new Browser().Get("http://localhost:8081/Account/ChangePassword.aspx").LogIn("carlo", "carlo").Submit(
-                change + "CurrentPassword", "carlo", change + "NewPassword", "carlo2", change + "ConfirmNewPassword", "carlo2",
-                change + "ChangePasswordPushButton", "Change Password");
+            var browser = new Browser().Get("http://localhost:8081/Account/ChangePassword.aspx").LogIn("carlo", "carlo").ChangePassword("carlo", "carlo2");
             Assert.Contains("Your password has been changed", browser.Page);
             Assert.DoesNotContain("wresult", new Browser().Get(SignIn).LogIn("carlo", "carlo").Page);
             Assert.Contains("wresult", new Browser().Get(SignIn).LogIn("carlo", "carlo2").Page);

@@ -43,12 +43,8 @@ namespace Security.Tests
         [InlineData("//other.example/", "/")]
         public void RegisterReturnsOnlyToALocalUrl(string returnUrl, string location)
         {
-            const string register = "ctl00$MainContent$RegisterUser$ctl02$";
-            var name = "user" + Guid.NewGuid().ToString("N");
-            var browser = new Browser().Get(Site + "Account/Register.aspx?ReturnUrl=" + WebUtility.UrlEncode(returnUrl)).Submit(false,
-                register + "UserName", name, register + "Password", "secret", register + "ConfirmPassword", "secret",
-                register + "Email", name + "@mail.example", register + "Question", "q", register + "Answer", "a",
-                "ctl00$MainContent$RegisterUser$CustomNavigationTemplateContainerID0$StepNextButtonButton", "Create User");
+            var browser = new Browser().Get(Site + "Account/Register.aspx?ReturnUrl=" + WebUtility.UrlEncode(returnUrl))
+                .Register("user" + Guid.NewGuid().ToString("N"), follow: false);
             Assert.Equal(HttpStatusCode.Found, browser.Status);
             Assert.Equal(location, browser.Location.OriginalString);
         }
@@ -56,15 +52,10 @@ namespace Security.Tests
         [Fact]
         public void ASignedInUserChangesThePassword()
         {
-            const string change = "ctl00$MainContent$ChangeUserPassword$ChangePasswordContainerID$";
-            var browser = SignedIn("alice").Get(Site + "Account/ChangePassword.aspx").Submit(
-                change + "CurrentPassword", "alice", change + "NewPassword", "alice2", change + "ConfirmNewPassword", "alice2",
-                change + "ChangePasswordPushButton", "Change Password");
+            var browser = SignedIn("alice").Get(Site + "Account/ChangePassword.aspx").ChangePassword("alice", "alice2");
             Assert.Contains("Your password has been changed", browser.Page);
             Assert.Equal(HttpStatusCode.OK, new Browser().Get(Site + "Account/Login.aspx").LogIn("alice", "alice").Status);
-            Assert.Equal(HttpStatusCode.Found, new Browser().Get(Site + "Account/Login.aspx").Submit(false,
-                "ctl00$MainContent$LoginUser$UserName", "alice", "ctl00$MainContent$LoginUser$Password", "alice2",
-                "ctl00$MainContent$LoginUser$LoginButton", "Log In").Status);
+            Assert.Equal(HttpStatusCode.Found, new Browser().Get(Site + "Account/Login.aspx").LogIn("alice", "alice2", follow: false).Status);
         }
 
         [Fact]
