@@ -45,10 +45,12 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void SignOutEndsTheSessionAndGoesToTheReply()
+        public void SignOutEndsTheSessionAndGoesToAReplyOfTheRelyingParty()
         {
             var browser = new Browser().Get(SignIn).LogIn("pippo", "pippo");
-            browser.Get(Federation + "wsignout1.0&wreply=http%3a%2f%2flocalhost%3a8082%2f", follow: false);
+            browser.Get(Federation + "wsignout1.0&wreply=http%3a%2f%2fother.example%2f", follow: false);
+            Assert.Null(browser.Location);
+            browser.Get(SignIn).LogIn("pippo", "pippo").Get(Federation + "wsignout1.0&wreply=http%3a%2f%2flocalhost%3a8082%2f", follow: false);
             Assert.Equal(new Uri("http://localhost:8082/"), browser.Location);
             Assert.StartsWith("http://localhost:8081/Account/Login.aspx", browser.Get(SignIn).Url.AbsoluteUri);
         }
@@ -57,11 +59,21 @@ namespace Security.Tests
         public void ANewlyRegisteredUserCanLogIn()
         {
             var name = "user" + Guid.NewGuid().ToString("N");
-            var browser = new Browser().Get("http://localhost:8081/Account/Register.aspx").Register(name);
-            Assert.Equal("http://localhost:8081/", browser.Url.AbsoluteUri);
+            var browser = new Browser().Get("http://localhost:8081/Account/Register.aspx?ReturnUrl=http%3a%2f%2fother.example%2f").Register(name, follow: false);
+            Assert.Equal("http://localhost:8081/", new Uri(browser.Url, browser.Location).AbsoluteUri);
             browser = new Browser().Get("http://localhost:8081/Account/Login.aspx").LogIn(name, "secret");
             Assert.Equal("http://localhost:8081/default.aspx", browser.Url.AbsoluteUri);
             Assert.Contains(">" + name + "<", browser.Page);
+        }
+
+        [Fact]
+        public void AUserRegisteredOnSignInGetsATokenWithTheirName()
+        {
+            var name = "user" + Guid.NewGuid().ToString("N");
+            var browser = new Browser().Get("http://localhost:8081/Account/Register.aspx?ReturnUrl=" + WebUtility.UrlEncode(new Uri(SignIn).PathAndQuery)).Register(name);
+            var token = WebUtility.HtmlDecode(browser.Page);
+            Assert.Contains("claims/name\" ValueType=\"http://www.w3.org/2001/XMLSchema#string\">" + name + "</Claim>", token);
+            Assert.Contains("<SignatureValue>", token);
         }
 
         [Fact]

@@ -39,7 +39,7 @@ namespace Security.Tests
         public void AldaDorIssuesNameRolesRequiredAndOptionalClaims()
         {
             var claims = Issue(AldaDor(), Service, null,
-                new RequestClaim("http://Obnelio/QuotationClass", false), new RequestClaim("http://Obnelio/Something", true), new RequestClaim("http://Obnelio/Missing", true));
+                new RequestClaim("http://Obnelio/QuotationClass", false), new RequestClaim(ClaimTypes.Role, false), new RequestClaim("http://Obnelio/Something", true), new RequestClaim("http://Obnelio/Missing", true));
             Assert.Equal(new[] { ClaimTypes.Name + "=pippo", ClaimTypes.Role + "=User", AccountClaim("http://Obnelio/QuotationClass"), AccountClaim("http://Obnelio/Something") }, claims);
         }
 

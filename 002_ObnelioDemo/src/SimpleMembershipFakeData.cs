@@ -12,6 +12,7 @@ namespace Obnelio.Demo
         private MembershipUserCollection _Users;
 
         private static SimpleMembershipFakeData _Instance;
+        private static readonly object _InstanceLock = new object();
 
         #endregion
 
@@ -36,8 +37,9 @@ namespace Obnelio.Demo
             get
             {
 
-                if (_Instance == null)
-                    _Instance = new SimpleMembershipFakeData();
+                lock (_InstanceLock)
+                    if (_Instance == null)
+                        _Instance = new SimpleMembershipFakeData();
 
                 // Return the singleton instance.
                 return _Instance;

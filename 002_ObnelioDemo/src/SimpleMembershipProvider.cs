@@ -121,9 +121,10 @@ namespace Obnelio.Demo
                 if (extra == null)
                     return false;
 
-                OnValidatingPassword(new ValidatePasswordEventArgs(username, newPassword, true));
+                var args = new ValidatePasswordEventArgs(username, newPassword, true);
+                OnValidatingPassword(args);
 
-                if (!this.ValidatePassword(newPassword))
+                if (args.Cancel || !this.ValidatePassword(newPassword))
                     throw new ArgumentException("Invalid password validation");
 
                 if (extra.Password == oldPassword)
@@ -181,9 +182,10 @@ namespace Obnelio.Demo
         public override MembershipUser CreateUser(string username, string password, string email, string passwordQuestion, string passwordAnswer, bool isApproved, object providerUserKey, out MembershipCreateStatus status)
         {
 
-            OnValidatingPassword(new ValidatePasswordEventArgs(username, password, true));
+            var args = new ValidatePasswordEventArgs(username, password, true);
+            OnValidatingPassword(args);
 
-            if (!ValidatePassword(password))
+            if (args.Cancel || !ValidatePassword(password))
                 throw new ArgumentException("Invalid password validation");
 
             var result =

@@ -82,7 +82,7 @@ namespace AldaDor
             foreach (var item in claims)
             {
                 var claimss = account.Claims.Where(c => c.ClaimType == item.ClaimType && c.ClaimType != ClaimTypes.Role).Select(c => new Claim(c.ClaimType, c.Value, c.ValueType)).ToList();
-                if (claimss.Count == 0) throw new InvalidRequestException(String.Format("Can't find {0} in the repository", item.ClaimType));
+                if (!account.Claims.Any(c => c.ClaimType == item.ClaimType)) throw new InvalidRequestException(String.Format("Can't find {0} in the repository", item.ClaimType));
                 foreach (var c in claimss)
                 {
                     var claim = c;

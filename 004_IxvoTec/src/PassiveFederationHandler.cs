@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -35,7 +36,10 @@ namespace IxvoTec
                 else if (requestfa == Microsoft.IdentityModel.Protocols.WSFederation.WSFederationConstants.Actions.SignOut)
                 {
                     Microsoft.IdentityModel.Protocols.WSFederation.SignOutRequestMessage requestmessage = (Microsoft.IdentityModel.Protocols.WSFederation.SignOutRequestMessage)Microsoft.IdentityModel.Protocols.WSFederation.WSFederationMessage.CreateFromUri(request.Url);
-                    Microsoft.IdentityModel.Web.FederatedPassiveSecurityTokenServiceOperations.ProcessSignOutRequest(requestmessage, user, requestmessage.Reply, response);
+                    string reply = requestmessage.Reply;
+                    if (reply != null && !Obnelio.IdentityModel.CustomSTSConfigurationSection.Get("CustomSTSConfigurationSection").RelyingPartys.Cast<Obnelio.IdentityModel.RelyingPartyElement>().Any(rpe => reply.StartsWith(rpe.UriValidation, StringComparison.InvariantCultureIgnoreCase)))
+                        reply = null;
+                    Microsoft.IdentityModel.Web.FederatedPassiveSecurityTokenServiceOperations.ProcessSignOutRequest(requestmessage, user, reply, response);
                 }
                 else
                 {

@@ -105,11 +105,11 @@ namespace IxvoTec
             IList<AccountData> accounts = FakeAccountData.Instance.Accounts;
 
             var details = accounts.Where(a => string.Compare(a.Username, principal.Identity.Name, true) == 0).FirstOrDefault();
-            Debug.Assert(details != null, "User not found. This should not happen in GetOutputClaimsIdentity");
 
             outputIdentity.Claims.Add(new Claim(System.IdentityModel.Claims.ClaimTypes.Name, principal.Identity.Name));
             
-            var accountClaims = details.Claims.Select(ac => new Claim(ac.ClaimType, ac.Value, ac.ValueType));
+            // A user registered on this site has no account data, and so the name claim alone
+            var accountClaims = (details == null ? new List<Claim>() : details.Claims).Select(ac => new Claim(ac.ClaimType, ac.Value, ac.ValueType));
             foreach (var ac in accountClaims)
                 outputIdentity.Claims.Add(ac);
 

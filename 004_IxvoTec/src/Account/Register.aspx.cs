@@ -14,7 +14,7 @@ namespace IxvoTec.Account
             System.Web.Security.FormsAuthentication.SetAuthCookie(RegisterUser.UserName, false /* createPersistentCookie */);
 
             string continueUrl = RegisterUser.ContinueDestinationPageUrl;
-            if (String.IsNullOrEmpty(continueUrl))
+            if (String.IsNullOrEmpty(continueUrl) || !continueUrl.StartsWith("/") || continueUrl.StartsWith("//") || continueUrl.StartsWith("/\\"))
             {
                 continueUrl = "~/";
             }
