@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -37,7 +36,9 @@ namespace IxvoTec
                 {
                     Microsoft.IdentityModel.Protocols.WSFederation.SignOutRequestMessage requestmessage = (Microsoft.IdentityModel.Protocols.WSFederation.SignOutRequestMessage)Microsoft.IdentityModel.Protocols.WSFederation.WSFederationMessage.CreateFromUri(request.Url);
                     string reply = requestmessage.Reply;
-                    if (reply != null && !Obnelio.IdentityModel.CustomSTSConfigurationSection.Get("CustomSTSConfigurationSection").RelyingPartys.Cast<Obnelio.IdentityModel.RelyingPartyElement>().Any(rpe => reply.StartsWith(rpe.UriValidation, StringComparison.InvariantCultureIgnoreCase)))
+                    string validationUri;
+                    string encryptionCertificate;
+                    if (reply != null && !PassiveSecurityTokenService.GetRPInfo(reply, out validationUri, out encryptionCertificate))
                         reply = null;
                     Microsoft.IdentityModel.Web.FederatedPassiveSecurityTokenServiceOperations.ProcessSignOutRequest(requestmessage, user, reply, response);
                 }

@@ -24,7 +24,7 @@ namespace IxvoTec
         //
         //Fetches the AppliesTo information from the configured file 
         //
-        private bool GetRPInfo(string absoluteUri, out string validationUri, out string encryptionCertificate)
+        internal static bool GetRPInfo(string absoluteUri, out string validationUri, out string encryptionCertificate)
         {
             CustomSTSConfigurationSection customSTSSection = CustomSTSConfigurationSection.Get("CustomSTSConfigurationSection");
 
