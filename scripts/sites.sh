@@ -13,10 +13,10 @@ case "${1:-}" in
   start)
     stop
     dotnet build Security.sln
-    bash scripts/serve.sh 004_IxvoTec/src 8081
-    bash scripts/serve.sh 006_WebAppClaimBased/src/WebAppClaimBased 8082
-    bash scripts/serve.sh 003_AldaDor/src 8083
-    bash scripts/serve.sh 005_SimpleWCFService/src 8084
+    bash scripts/serve.sh IxvoTec 8081
+    bash scripts/serve.sh WebAppClaimBased 8082
+    bash scripts/serve.sh AldaDor 8083
+    bash scripts/serve.sh SimpleWCFService 8084
     ;;
   stop) stop ;;
   *) echo "usage: $0 start|stop" >&2; exit 2 ;;
