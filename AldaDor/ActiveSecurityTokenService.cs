@@ -64,8 +64,8 @@ namespace AldaDor
 
             // Issue custom claims.
             if (null == principal) throw new InvalidRequestException("The caller's principal is null.");
-            var userAccount = FakeAccountData.Instance.Accounts;
-            var account = userAccount.Where(a => string.Compare(a.Username, principal.Identity.Name, true) == 0).FirstOrDefault();
+            var accounts = FakeAccountData.Instance.Accounts;
+            var account = accounts.Where(a => string.Compare(a.Username, principal.Identity.Name, true) == 0).FirstOrDefault();
             Debug.Assert(account != null, "User not found. This should not happen in GetOutputClaimsIdentity");
 
             outputIdentity.Claims.Add(new Claim(ClaimTypes.Name, principal.Identity.Name));
@@ -81,9 +81,9 @@ namespace AldaDor
            
             foreach (var item in claims)
             {
-                var claimss = account.Claims.Where(c => c.ClaimType == item.ClaimType && c.ClaimType != ClaimTypes.Role).Select(c => new Claim(c.ClaimType, c.Value, c.ValueType)).ToList();
+                var accountClaims = account.Claims.Where(c => c.ClaimType == item.ClaimType && c.ClaimType != ClaimTypes.Role).Select(c => new Claim(c.ClaimType, c.Value, c.ValueType)).ToList();
                 if (!account.Claims.Any(c => c.ClaimType == item.ClaimType)) throw new InvalidRequestException(String.Format("Can't find {0} in the repository", item.ClaimType));
-                foreach (var c in claimss)
+                foreach (var c in accountClaims)
                 {
                     var claim = c;
                     outputIdentity.Claims.Add(claim);

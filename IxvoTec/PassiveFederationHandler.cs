@@ -12,12 +12,12 @@ namespace IxvoTec
             HttpRequest request = context.Request;
             HttpResponse response = context.Response;
             System.Security.Principal.IPrincipal user = context.User;
-            string requestfa = request.QueryString[Microsoft.IdentityModel.Protocols.WSFederation.WSFederationConstants.Parameters.Action];
+            string action = request.QueryString[Microsoft.IdentityModel.Protocols.WSFederation.WSFederationConstants.Parameters.Action];
             string requestedLogoffUrl = request.QueryString[Microsoft.IdentityModel.Protocols.WSFederation.WSFederationConstants.Parameters.Reply];
 
             try
             {
-                if (requestfa == Microsoft.IdentityModel.Protocols.WSFederation.WSFederationConstants.Actions.SignIn)
+                if (action == Microsoft.IdentityModel.Protocols.WSFederation.WSFederationConstants.Actions.SignIn)
                 {
                     Microsoft.IdentityModel.Protocols.WSFederation.SignInRequestMessage requestmessage = (Microsoft.IdentityModel.Protocols.WSFederation.SignInRequestMessage)Microsoft.IdentityModel.Protocols.WSFederation.WSFederationMessage.CreateFromUri(request.Url);
                     if (user != null && user.Identity != null && user.Identity.IsAuthenticated)
@@ -32,7 +32,7 @@ namespace IxvoTec
                         throw new UnauthorizedAccessException();
                     }
                 }
-                else if (requestfa == Microsoft.IdentityModel.Protocols.WSFederation.WSFederationConstants.Actions.SignOut)
+                else if (action == Microsoft.IdentityModel.Protocols.WSFederation.WSFederationConstants.Actions.SignOut)
                 {
                     Microsoft.IdentityModel.Protocols.WSFederation.SignOutRequestMessage requestmessage = (Microsoft.IdentityModel.Protocols.WSFederation.SignOutRequestMessage)Microsoft.IdentityModel.Protocols.WSFederation.WSFederationMessage.CreateFromUri(request.Url);
                     string reply = requestmessage.Reply;
@@ -45,7 +45,7 @@ namespace IxvoTec
                 else
                 {
                     throw new System.InvalidOperationException(string.Format(System.Globalization.CultureInfo.InvariantCulture, "The action '{0}' (Request.QueryString['{1}']) is unexpected. Expected actions are: '{2}' or '{3}'.",
-                                                             (string.IsNullOrEmpty(requestfa) ? "<EMPTY>" : requestfa), Microsoft.IdentityModel.Protocols.WSFederation.WSFederationConstants.Parameters.Action,
+                                                             (string.IsNullOrEmpty(action) ? "<EMPTY>" : action), Microsoft.IdentityModel.Protocols.WSFederation.WSFederationConstants.Parameters.Action,
                                                              Microsoft.IdentityModel.Protocols.WSFederation.WSFederationConstants.Actions.SignIn, Microsoft.IdentityModel.Protocols.WSFederation.WSFederationConstants.Actions.SignOut));
                 }
             }

@@ -52,9 +52,9 @@ namespace Obnelio.Demo
         {
             try
             {
-                DateTime uniform = DateTime.UtcNow;
-                DateTime utcnow = new DateTime(uniform.Year, uniform.Month, uniform.Day, uniform.Hour, uniform.Minute, uniform.Second);
-                utcnow = utcnow.ToLocalTime();
+                DateTime utcNow = DateTime.UtcNow;
+                DateTime now = new DateTime(utcNow.Year, utcNow.Month, utcNow.Day, utcNow.Hour, utcNow.Minute, utcNow.Second);
+                now = now.ToLocalTime();
                 var userkeydata = providerUserKey == null ? new ExtraMembershipUserInfo() : new ExtraMembershipUserInfo(providerUserKey);
                 userkeydata.Password = password;
                 userkeydata.PasswordAnswer = passwordAnswer;
@@ -62,7 +62,7 @@ namespace Obnelio.Demo
                 userkeydata.IsLocked = false;
 
                 MembershipUser result = new MembershipUser(providerName, username, userkeydata, email, passwordQuestion, null,
-                    isApproved, userkeydata.IsLocked, utcnow, utcnow, utcnow, utcnow, new DateTime(1754, 1, 1)
+                    isApproved, userkeydata.IsLocked, now, now, now, now, new DateTime(1754, 1, 1)
                     );
                 status = MembershipCreateStatus.Success;
 
