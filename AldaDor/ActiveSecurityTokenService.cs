@@ -85,8 +85,7 @@ namespace AldaDor
                 if (!account.Claims.Any(c => c.ClaimType == item.ClaimType)) throw new InvalidRequestException(String.Format("Can't find {0} in the repository", item.ClaimType));
                 foreach (var c in accountClaims)
                 {
-                    var claim = c;
-                    outputIdentity.Claims.Add(claim);
+                    outputIdentity.Claims.Add(c);
                 }
             }
             //at the end to add RequestSecurityTokenResponse allowed claims 
@@ -96,8 +95,7 @@ namespace AldaDor
                          select new Claim(ac.ClaimType, ac.Value, ac.ValueType);
             foreach (var c in RSTRClaims)
             {
-                var claim = c;
-                outputIdentity.Claims.Add(claim);
+                outputIdentity.Claims.Add(c);
             }
 
             return outputIdentity;

@@ -25,8 +25,7 @@ namespace AldaDor
         {
             get
             {
-                var httpCtx = HttpContext.Current;
-                var httpAppState = httpCtx.Application;
+                var httpAppState = HttpContext.Current.Application;
                 var instance = httpAppState.Get(Key) as ActiveSecurityTokenServiceConfiguration;
                 if (null == instance)
 				{

@@ -30,8 +30,7 @@ namespace AldaDor
         {
             get
             {
-                var section = CustomSTSConfigurationSection.Get("CustomSTSConfigurationSection");
-                return section;
+                return CustomSTSConfigurationSection.Get("CustomSTSConfigurationSection");
             }
         }
 
@@ -47,10 +46,7 @@ namespace AldaDor
         {
             get
             {
-                string strX509SignCertificateName = CustomSTSConfiguration.General.X509NameSignCertificate;
-                X509Certificate2 cert = CertificateHelper.GetCertificate(StoreName.My, StoreLocation.LocalMachine,strX509SignCertificateName );
-
-                return cert;
+                return CertificateHelper.GetCertificate(StoreName.My, StoreLocation.LocalMachine, CustomSTSConfiguration.General.X509NameSignCertificate);
             }
         }
 
@@ -58,8 +54,7 @@ namespace AldaDor
         {
             get
             {
-                X509SigningCredentials x509 = new X509SigningCredentials(this.SigningCertificate);
-                return x509;
+                return new X509SigningCredentials(this.SigningCertificate);
             }
         }
 

@@ -33,7 +33,6 @@ namespace C_ClaimBasic
         {
             string exceptionMessage = "Authorization failed";
             ClaimsPrincipal principal = Thread.CurrentPrincipal as ClaimsPrincipal;
-            ClaimsIdentity identity = principal.Identity as ClaimsIdentity;
 
             Func<IClaimsPrincipal, bool> reliabilityFunc = GetReliabilityFunc();
             Func<IClaimsPrincipal, bool> ageFunc = GetAgeFunc();
@@ -49,7 +48,7 @@ namespace C_ClaimBasic
 
         private Func<IClaimsPrincipal, bool> GetReliabilityFunc()
         {
-            Func<IClaimsPrincipal, bool> checkReliabilityFunc = p =>
+            return p =>
             {
                 ClaimsIdentity identity = p.Identity as ClaimsIdentity;
 
@@ -66,13 +65,11 @@ namespace C_ClaimBasic
 
                 return false;
             };
-
-            return checkReliabilityFunc;
         }
 
         private Func<IClaimsPrincipal, bool> GetAgeFunc()
         {
-            Func<IClaimsPrincipal, bool> checkAgeFunc = p =>
+            return p =>
             {
                 ClaimsIdentity identity = p.Identity as ClaimsIdentity;
                 foreach (Claim claim in identity.Claims)
@@ -86,8 +83,6 @@ namespace C_ClaimBasic
 
                 return false;
             };
-
-            return checkAgeFunc;
         }
 
     }

@@ -13,7 +13,6 @@ namespace IxvoTec
             HttpResponse response = context.Response;
             System.Security.Principal.IPrincipal user = context.User;
             string action = request.QueryString[Microsoft.IdentityModel.Protocols.WSFederation.WSFederationConstants.Parameters.Action];
-            string requestedLogoffUrl = request.QueryString[Microsoft.IdentityModel.Protocols.WSFederation.WSFederationConstants.Parameters.Reply];
 
             try
             {

@@ -49,9 +49,7 @@ namespace IxvoTec
         {
             get
             {
-                string certificateName = CustomSTSConfiguration.General.X509NameSignCertificate;
-                X509Certificate2 signingCert = CertificateHelper.GetCertificate(StoreName.My, StoreLocation.LocalMachine, certificateName);
-            return signingCert;
+                return CertificateHelper.GetCertificate(StoreName.My, StoreLocation.LocalMachine, CustomSTSConfiguration.General.X509NameSignCertificate);
             }
         }
 

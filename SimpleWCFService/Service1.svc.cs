@@ -42,8 +42,7 @@ namespace SimpleWCFService
             var values = ci.Claims.Select(c => string.Format("{0}: {1}", c.ClaimType, c.Value));
 
             // One "type: value" line per claim, CRLF-separated; no claims gives an empty string.
-            var claims = string.Join("\r\n", values.ToArray());
-            return claims;
+            return string.Join("\r\n", values.ToArray());
         }
     }
 }

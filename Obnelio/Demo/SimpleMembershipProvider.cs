@@ -229,7 +229,7 @@ namespace Obnelio.Demo
         public override MembershipUserCollection FindUsersByEmail(string emailToMatch, int pageIndex, int pageSize, out int totalRecords)
         {
             var all = from u in Users.OfType<MembershipUser>()
-                      where (string) u.Email == emailToMatch
+                      where u.Email == emailToMatch
                       select u;
 
             var collection = all.Skip(pageSize * pageIndex)

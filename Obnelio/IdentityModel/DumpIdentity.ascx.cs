@@ -34,8 +34,7 @@ namespace Obnelio.IdentityModel
             {
                 // A value that is not a claims identity clears the field, so the next Identity
                 // read falls back to the page user.
-                var item = value as IClaimsIdentity;
-                if (item == null) _Identity = null; else _Identity = item;
+                _Identity = value as IClaimsIdentity;
             }
         }
         protected void Page_Load(object sender, EventArgs e)
